@@ -1,0 +1,9 @@
+namespace GNag.Enumerations {
+    public enum FileTypeCodes {
+        BIK, MPG, WMV
+    }
+
+    public enum ArchiveCodes {
+        ZIP
+    }
+}
