@@ -46,7 +46,7 @@ namespace GNag.Managers {
         }
 
         public DefinitionManager(string inDefFile) {
-            version = GNagInfo.getTime();
+            version = 0;
             DEF_FILE = inDefFile;
             definitions = new List<Definition>();
 
