@@ -17,14 +17,11 @@ namespace GNag.Tests
 				space.write("apps/App/movies/blank.bik", "");
 				space.write("apps/App/Expansion/exp.exe", "");
 				space.write("apps/App/Expansion/logo.bik", "logo");
-				space.writeDefinitions(1, Workspace.definition("App", 1, "app.exe",
+				FoundDefinitionManager found = space.scan(space.app(
 					Workspace.move("intro.bik", "moved/intro.bik", true) + Workspace.mimic("intro.wmv") + Workspace.archive("movies/", "movies.zip", 9),
-					space.Root + "apps/App/",
 					Workspace.definition("Expansion", 1, "exp.exe", Workspace.move("logo.bik", "logo.bik.gnag", true), null)));
 				List<string> errors = Workspace.messages(delegate
 				{
-					FoundDefinitionManager found = new FoundDefinitionManager(new KnownDefinitionManager());
-					found.quickScanForApps();
 					found.setBlock(true, 0);
 					found.saveDefinitions();
 				});
@@ -51,13 +48,8 @@ namespace GNag.Tests
 			{
 				space.write("apps/App/app.exe", "");
 				space.write("apps/App/intro.bik", "intro");
-				space.writeDefinitions(1, Workspace.definition("App", 1, "app.exe", Workspace.move("intro.bik", "intro.bik.gnag", true), space.Root + "apps/App/"));
-				Workspace.messages(delegate
-				{
-					FoundDefinitionManager found = new FoundDefinitionManager(new KnownDefinitionManager());
-					found.quickScanForApps();
-					found.saveDefinitions();
-				});
+				FoundDefinitionManager found = space.scan(space.app(Workspace.move("intro.bik", "intro.bik.gnag", true)));
+				Workspace.messages(found.saveDefinitions);
 				System.IO.File.Delete(space.Root + "apps/App/intro.bik");
 				FoundDefinitionManager loaded = null;
 				List<string> errors = Workspace.messages(delegate { loaded = new FoundDefinitionManager(new KnownDefinitionManager()); });
