@@ -29,6 +29,25 @@ namespace GNag.Tests
 		}
 
 		[Fact]
+		public void quickScanAfterAnEarlierFindAddsEachApplicationOnce()
+		{
+			using (Workspace space = new Workspace())
+			{
+				string[] definitions = new string[3];
+				for (int i = 0; i < 3; i++)
+				{
+					string name = "" + (char)('A' + i);
+					space.write("apps/" + name + "/" + name + ".exe", "");
+					definitions[i] = Workspace.definition(name, 1, name + ".exe", "", space.Root + "apps/" + name + "/");
+				}
+				Workspace.messages(space.scan(definitions[2]).saveDefinitions);
+
+				FoundDefinitionManager found = space.scan(definitions);
+				Assert.Equal(new[] {"A", "B", "C"}, found.Definitions.ConvertAll(definition => definition.Name));
+			}
+		}
+
+		[Fact]
 		public void folderScanFindsApplicationInstalledElsewhere()
 		{
 			using (Workspace space = new Workspace())

@@ -65,7 +65,7 @@ namespace GNag.Managers {
 
         public virtual void addDefinition(Definition inDefinition, int index) {
             if (index < 0) {
-                definitions.Add(inDefinition);
+                definitions.Insert(~index, inDefinition);
             } else if (definitions[index].Version < inDefinition.Version || definitions[index].Dependents.Count < inDefinition.Dependents.Count) {
                 bool blocked = definitions[index].Blocked;
                 definitions[index].Blocked = false;

@@ -130,7 +130,7 @@ namespace GNag.Operations {
                     }
                 } else {
                     if (key != null) {
-                        key = key.OpenSubKey(SubKey, true);
+                        key = registryOperationCode == RegistryOperationCodes.Delete ? key.CreateSubKey(SubKey) : key.OpenSubKey(SubKey, true);
 
                         switch (registryOperationCode) {
                             case RegistryOperationCodes.Create: key.DeleteValue(valueName); break;
@@ -179,7 +179,7 @@ namespace GNag.Operations {
 
                         if (correctStatus && key == null) {
                             success = setBlock(location, true);
-                        } else if (!correctStatus && key != null) {
+                        } else if (key != null) {
                             shouldReplace = false;
 
                             foreach (string keyvn in key.GetValueNames()) {
@@ -189,8 +189,8 @@ namespace GNag.Operations {
                                 }
                             }
 
-                            if (!shouldReplace) {
-                                success = setBlock(location, true);
+                            if (shouldReplace != correctStatus) {
+                                success = setBlock(location, correctStatus);
                             }
                         } else {
                             success = false;
@@ -201,7 +201,7 @@ namespace GNag.Operations {
                     case RegistryOperationCodes.Delete:
                         key = key.OpenSubKey(SubKey, true);
 
-                        if (correctStatus && key != null) {
+                        if (key != null) {
                             shouldReplace = false;
 
                             foreach (string keyvn in key.GetValueNames()) {
@@ -211,8 +211,8 @@ namespace GNag.Operations {
                                 }
                             }
 
-                            if (shouldReplace) {
-                                success = setBlock(location, true);
+                            if (shouldReplace == correctStatus) {
+                                success = setBlock(location, correctStatus);
                             }
                         } else if (!correctStatus && key == null) {
                             success = setBlock(location, false);

@@ -66,8 +66,7 @@ namespace GNag.Operations {
 				Interface.Error.throwError(ErrorCodes.NOFILE);
 				return false;
 			}
-			return correctStatus
-				|| !File.Exists(location + target + ".gnag")
+			return correctStatus == File.Exists(location + target + ".gnag")
 				|| setBlock(location, correctStatus);
 		}
 
