@@ -45,13 +45,13 @@ namespace GNag.Managers {
                     Error.throwError(ErrorCodes.CONNECT);
                     value = UpdateReturnCodes.ERROR;
                 } else {
-                    uint us;
+                    uint serverVersion;
 
-                    if (uint.TryParse(reader.ReadLine(), out us) && us > version) {
+                    if (uint.TryParse(reader.ReadLine(), out serverVersion) && serverVersion > version) {
                         value = UpdateReturnCodes.DEFINITION_UPDATE_NEEDED;
                     }
 
-                    if (uint.TryParse(reader.ReadLine(), out us) && us > GNagInfo.PROGRAM_VERSION) {
+                    if (uint.TryParse(reader.ReadLine(), out serverVersion) && serverVersion > GNagInfo.PROGRAM_VERSION) {
                         if (value.Equals(UpdateReturnCodes.DEFINITION_UPDATE_NEEDED)) {
                             value = UpdateReturnCodes.DEFINITION_AND_PROGRAM_UPDATE_NEEDED;
                         } else {

@@ -13,7 +13,7 @@ namespace GNag.Operations {
 		private bool id;
 		protected bool targetAbsolute;
 
-		public FileTypeCodes FileTypeCodes {
+		public FileTypeCodes FileTypeCode {
 			get { return fileTypeCode;}
 			set { fileTypeCode = value;}
 		}

@@ -177,18 +177,18 @@ namespace GNag.Operations
 				return false;
 			}
 			#endregion
-			AuthorizationRuleCollection fileSecurity;
+			AuthorizationRuleCollection rules;
 			#region getFileSecurity
 			if (targetAbsolute)
 			{
-				fileSecurity = File.GetAccessControl(target).GetAccessRules(true, true, typeof(NTAccount));
+				rules = File.GetAccessControl(target).GetAccessRules(true, true, typeof(NTAccount));
 			}
 			else
 			{
-				fileSecurity = File.GetAccessControl(location + target).GetAccessRules(true, true, typeof(NTAccount));
+				rules = File.GetAccessControl(location + target).GetAccessRules(true, true, typeof(NTAccount));
 			}
 			#endregion
-			foreach (FileSystemAccessRule rule in fileSecurity)
+			foreach (FileSystemAccessRule rule in rules)
 			{
 				if (rule.IdentityReference.Value.Contains(identity))
 				{

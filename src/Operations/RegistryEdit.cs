@@ -72,8 +72,8 @@ namespace GNag.Operations {
             return registryBaseCode+"/"+base.ToString() + "/" + valueName;
         }
 
-        public RegistryEdit(string inSubKey, RegistryBaseCodes inRegistryClassCode, RegistryOperationCodes inRegistryOperationCode, string inRegValueName, string inRegNewValue, string inRegOldValue) : base(inSubKey) {
-            registryBaseCode = inRegistryClassCode;
+        public RegistryEdit(string inSubKey, RegistryBaseCodes inRegistryBaseCode, RegistryOperationCodes inRegistryOperationCode, string inRegValueName, string inRegNewValue, string inRegOldValue) : base(inSubKey) {
+            registryBaseCode = inRegistryBaseCode;
             registryOperationCode = inRegistryOperationCode;
             valueName = inRegValueName;
             value = inRegNewValue;
@@ -182,8 +182,8 @@ namespace GNag.Operations {
                         } else if (key != null) {
                             shouldReplace = false;
 
-                            foreach (string keyvn in key.GetValueNames()) {
-                                if (keyvn.Equals(valueName)) {
+                            foreach (string keyValueName in key.GetValueNames()) {
+                                if (keyValueName.Equals(valueName)) {
                                     shouldReplace = true;
                                     break;
                                 }
@@ -204,8 +204,8 @@ namespace GNag.Operations {
                         if (key != null) {
                             shouldReplace = false;
 
-                            foreach (string keyvn in key.GetValueNames()) {
-                                if (keyvn.Equals(valueName)) {
+                            foreach (string keyValueName in key.GetValueNames()) {
+                                if (keyValueName.Equals(valueName)) {
                                     shouldReplace = true;
                                     break;
                                 }
@@ -226,15 +226,15 @@ namespace GNag.Operations {
                         key = key.OpenSubKey(SubKey, true);
 
                         if (correctStatus && key != null) {
-                            foreach (string keyvn in key.GetValueNames()) {
-                                if (keyvn.Equals(valueName) && !key.GetValue(keyvn).Equals(value)) {
+                            foreach (string keyValueName in key.GetValueNames()) {
+                                if (keyValueName.Equals(valueName) && !key.GetValue(keyValueName).Equals(value)) {
                                     success = setBlock(location, true);
                                     break;
                                 }
                             }
                         } else if (!correctStatus && key != null) {
-                            foreach (string keyvn in key.GetValueNames()) {
-                                if (keyvn.Equals(valueName) && key.GetValue(keyvn).Equals(value)) {
+                            foreach (string keyValueName in key.GetValueNames()) {
+                                if (keyValueName.Equals(valueName) && key.GetValue(keyValueName).Equals(value)) {
                                     success = setBlock(location, false);
                                     break;
                                 }
@@ -249,15 +249,15 @@ namespace GNag.Operations {
                         key = key.OpenSubKey(SubKey, true);
 
                         if (correctStatus && key != null) {
-                            foreach (string keyvn in key.GetValueNames()) {
-                                if (keyvn.Equals(ValueName) && !key.GetValue(keyvn).ToString().Contains(value)) {
+                            foreach (string keyValueName in key.GetValueNames()) {
+                                if (keyValueName.Equals(ValueName) && !key.GetValue(keyValueName).ToString().Contains(value)) {
                                     success = setBlock(location, true);
                                     break;
                                 }
                             }
                         } else if (!correctStatus && key != null) {
-                            foreach (string keyvn in key.GetValueNames()) {
-                                if (keyvn.Equals(ValueName) && key.GetValue(keyvn).ToString().Contains(value)) {
+                            foreach (string keyValueName in key.GetValueNames()) {
+                                if (keyValueName.Equals(ValueName) && key.GetValue(keyValueName).ToString().Contains(value)) {
                                     success = setBlock(location, false);
                                     break;
                                 }
