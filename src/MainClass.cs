@@ -8,7 +8,7 @@ namespace GNag {
 	class MainClass{
 		[STAThread]
 		public static void Main(string[] args) {
-			if(!File.Exists("GNagFoundDefs.xml")) {
+			if(!File.Exists(GNagInfo.FOUND_DEFINITION_FILE_NAME)) {
 				if(MessageBox.Show(GNagInfo.ABOUT + "\n Do you agree with the terms?",
 				                   "Agreement",
 				                   MessageBoxButtons.YesNo) == DialogResult.No) {

@@ -108,7 +108,7 @@ namespace GNag.Tests
 				space.write("apps/App/intro.bik", "intro");
 				FoundDefinitionManager found = space.scan(space.app(Workspace.move("intro.bik", "intro.bik.gnag", true)));
 				Workspace.messages(found.saveDefinitions);
-				System.IO.File.Delete(space.Root + "apps/App/intro.bik");
+				File.Delete(space.Root + "apps/App/intro.bik");
 				FoundDefinitionManager loaded = null;
 				List<string> errors = Workspace.messages(delegate { loaded = new FoundDefinitionManager(new KnownDefinitionManager()); });
 

@@ -7,7 +7,7 @@ using GNag.Interface;
 namespace GNag.Managers {
     public class KnownDefinitionManager : DefinitionManager {
         public KnownDefinitionManager()
-            : base("GNagDefs.xml") {
+            : base(GNagInfo.KNOWN_DEFINITION_FILE_NAME) {
             comment = GNagInfo.DEFCOM;
         }
 
@@ -77,8 +77,8 @@ namespace GNag.Managers {
             try {
                 client = new WebClient();
                 client.DownloadFile(GNagInfo.DEFINITION_URL, tempFile);
-                System.IO.File.Delete(GNagInfo.KNOWN_DEFINITION_FILE_NAME);
-                System.IO.File.Move(tempFile, GNagInfo.KNOWN_DEFINITION_FILE_NAME);
+                File.Delete(GNagInfo.KNOWN_DEFINITION_FILE_NAME);
+                File.Move(tempFile, GNagInfo.KNOWN_DEFINITION_FILE_NAME);
                 return true;
             } catch (Exception e) {
                 Error.throwError(ErrorCodes.CONNECT, e);

@@ -126,7 +126,7 @@ namespace GNag.Operations
 				String identity;
 				if(User.ToUpper().Equals("CURRENTUSER"))
 				{
-					identity = WindowsIdentity.GetCurrent().Name.ToString();
+					identity = WindowsIdentity.GetCurrent().Name;
 				}
 				else
 				{
@@ -163,7 +163,7 @@ namespace GNag.Operations
 			String identity;
 			if (User.ToUpper().Equals("CURRENTUSER"))
 			{
-				identity = WindowsIdentity.GetCurrent().Name.ToString();
+				identity = WindowsIdentity.GetCurrent().Name;
 			}
 			else
 			{
